@@ -89,9 +89,9 @@ static class Kurulum
         try { using (var k = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Run", true)) if (k != null) k.DeleteValue("KSS", false); } catch { }
         // Uygulama klasörü (ve içindeki kaldırıcı) zamanlanmış silme ile kaldırılır
         var psi = new ProcessStartInfo("cmd.exe", "/c timeout 2 >nul & rmdir /s /q \"" + Dir + "\"") { CreateNoWindow = true, UseShellExecute = false };
+        MessageBox.Show("Kaldırıldı.", Ad, MessageBoxButtons.OK, MessageBoxIcon.Information);
         // The two-second timeout lets this uninstaller exit before rmdir runs; it may itself be
         // the copy inside Dir, and a running exe cannot be deleted.
         Process.Start(psi);
-        MessageBox.Show("Kaldırıldı.", Ad, MessageBoxButtons.OK, MessageBoxIcon.Information);
     }
 }
